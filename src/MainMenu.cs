@@ -19,6 +19,7 @@ namespace yuc
         private CheckBox silentModeBox;
         private CheckBox SendMessageBox;
         public static MainForm newMainForm;
+        private static Thread threadFprog;
         private GroupBox groupBox2;
         private GroupBox groupBox3;
         private CheckBox createRestoreBox;
@@ -172,10 +173,10 @@ namespace yuc
         }
 
         /// <summary>
-        /// Pushes Program._message to the progress window and does nothing in silent mode. Until
-        /// newMainForm is set, each call starts a new background thread that opens a window.
-        /// newMainForm is assigned on that thread, so calls made before it finishes can each start
-        /// another thread.
+        /// Pushes Program._message to the progress window and does nothing in silent mode. The first
+        /// call starts the one background thread that opens the window; calls made before
+        /// newMainForm is set on that thread start no other, and the window opens with the latest
+        /// message.
         /// </summary>
         public void f()
         {
@@ -185,11 +186,11 @@ namespace yuc
                 {
                     newMainForm.ChangeLabelText(Program._message);
                 }
-                else
+                else if (threadFprog == null)
                 {
                     // A background thread, so the progress window's message loop does not block
                     // Main and does not keep the process alive after Main ends.
-                    Thread threadFprog = new Thread(new ThreadStart(this.LoadMainForm));
+                    threadFprog = new Thread(new ThreadStart(this.LoadMainForm));
                     threadFprog.IsBackground = true;
                     threadFprog.Start();
                 }

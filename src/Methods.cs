@@ -16,6 +16,16 @@ using System.Threading;
 
 namespace yuc
 {
+    // Списки путей, которые заполняют и читают Program и Methods
+    class PathsList
+    {
+        public static List<string> baseFolderList = new List<string>();
+        public static List<string> pathslist = new List<string>();
+        public static List<string> badFolders = new List<string>();
+        public static List<string> filteredPathslist = new List<string>();
+        public static List<string> filePaths2 = new List<string>();
+    }
+
     class Methods
     {
 
@@ -367,7 +377,7 @@ namespace yuc
             if (result == true)
             {
                 Program._message = "Blat succesfully ended within one minute.";
-                form1.Progress();
+                form1.f();
 
                 try
                 {
@@ -509,7 +519,7 @@ namespace yuc
             {
                 // Объявляем список удаляемых карт
                 Program._message = "Removing cards...";
-                form1.Progress();
+                form1.f();
                 List<string> devconDeletedCards = new List<string>();
 
                 // VEN_1002 and VEN_8086 are the PCI vendor IDs for ATI/AMD and Intel; each entry
@@ -661,7 +671,7 @@ namespace yuc
                 verifyProcess.StartInfo.FileName = curDir;
                 verifyProcess.StartInfo.Arguments = " driverfiles =display";
                 Program._message = "Waiting 100 seconds for Windows to reinstall drivers...";
-                form1.Progress();
+                form1.f();
 
 
                 // Цикл...
@@ -799,7 +809,7 @@ namespace yuc
                     atiSetupProcess.StartInfo.FileName = programFilesX86 + @"\ATI\CIM\Bin64\ATISetup.exe";
                     atiSetupProcess.StartInfo.Arguments = " -Uninstall -Output \"" + Application.LocalUserAppDataPath + "\\cim_log.txt\" -Loglevel 3";
                     Program._message = "Running ATI Setup...";
-                    form1.Progress();
+                    form1.f();
 
                     atiSetupProcess.Start();
 
@@ -818,7 +828,7 @@ namespace yuc
                     else
                     {
                         Program._message = "Ati Setup ended, continuing...";
-                        form1.Progress();
+                        form1.f();
                         WriteToLog("ATI Setup ended within 10 minutes, continuing");
                     }
 
@@ -843,7 +853,7 @@ namespace yuc
             MainMenu form1 = new MainMenu();
 
             Program._message = "Waiting for DWM to stop...";
-            form1.Progress();
+            form1.f();
 
             // Подождать, пока DWM не остановится. Если его убить, то в некоторых операционных
             // system явление dwm.exe - bad image - файл образа поврежден
@@ -869,7 +879,7 @@ namespace yuc
             {
 
                 Program._message = "Killing explorer processes...";
-                form1.Progress();
+                form1.f();
 
                 Process cmdprocess;
                 cmdprocess = new Process();
@@ -889,7 +899,7 @@ namespace yuc
                 cmdprocess.WaitForExit(20000); // 20 секунд
 
                 Program._message = "Killing IExplorer processes...";
-                form1.Progress();
+                form1.f();
                 cmdprocess.StartInfo.Arguments = " /c taskkill /f /im iexplore.exe";
                 cmdprocess.Start();
                 cmdprocess.WaitForExit(20000); // 20 секунд
@@ -934,7 +944,7 @@ namespace yuc
             foreach (String sgeProcess in sgeProcessList)
             {
                 Program._message = "Killing SG processes...";
-                form1.Progress();
+                form1.f();
 
                 Process[] processes;
                 // GetProcessesByName takes the name without ".exe"; a name with no running process
@@ -975,7 +985,7 @@ namespace yuc
 
             // приводим папки к виду неразрывного списка
             Program._message = "Filtering folders...";
-            form1.Progress();
+            form1.f();
             PathsList.pathslist.ForEach(name =>
                     {
                         // Any path containing these names, including FileRepository, is kept out
@@ -1001,7 +1011,7 @@ namespace yuc
             // Фильтруем папки, чтобы убрать те фалы, которые не принадлежат ATI/AMD.
             // Это регулярное выражение позволяет только исключить.
             Program._message = "Filtering files...";
-            form1.Progress();
+            form1.f();
             // Some masks appear twice; every mask is searched separately, so a file matched by two
             // masks is added to filePaths2 twice.
             string[] filetypes = { "ati*.dll", "ati*.dat", "ati*.exe", "ati*.blb", "ati*.cap",
