@@ -465,8 +465,7 @@ namespace yuc
                 // Разбиваем строки на массив и анализируем
                 string lineofoutput = "Name";
                 // The output is split on the literal word "Name", so each piece holds the text
-                // that follows one "Name" label; a piece that matches two of the vendor patterns,
-                // such as "ATI" and "Radeon", counts twice.
+                // that follows one "Name" label; a piece counts once, at its first vendor pattern.
                 string[] linesofoutput = Regex.Split(blatProcess_output, lineofoutput);
 
                 // Список устройств, найденных дэвконом при запросе.
@@ -482,9 +481,9 @@ namespace yuc
                     {
                         if (Regex.IsMatch(idName, cardName))
                         {
-                            // The count is per pattern match, not per device: one line reading
-                            // "ATI Radeon" adds 2, so deviceCount can reach 2 with a single card.
+                            // One per device: "AMD Radeon" matches two patterns, and counts once.
                             deviceCount++;
+                            break;
                         }
                     }
                 }
