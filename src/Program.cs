@@ -505,7 +505,7 @@ namespace yuc
                 }            
                 else
                 {
-                    DialogResult res = MessageBox.Show("Do you want to send YUC log to ValbeNor?" + Environment.NewLine + "File that will be sent: " + systemDrive + "YUC_uninstall_log.txt", "Question", MessageBoxButtons.YesNo);
+                    DialogResult res = MessageBox.Show("Do you want to send YUC log to ValbeNor?" + Environment.NewLine + "File that will be sent: " + systemDrive + @"\YUC_uninstall_log.txt", "Question", MessageBoxButtons.YesNo);
                     if (res == DialogResult.Yes)
                     {
                         _message = "Sending message, please wait...";
