@@ -234,7 +234,7 @@ namespace yuc
                     string[] content = new string[20];
 
                     // Exactly the first 20 lines are read; an inf shorter than that leaves the
-                    // remaining entries null.
+                    // remaining entries null, and a null entry is no match.
                     for (int i = 0; i < 20; i++)
                     {
                         content[i] = infReader.ReadLine();
@@ -246,7 +246,7 @@ namespace yuc
                     string infMask = ".*(ATI Display Information file).*";
                     foreach (string line in content)
                     {
-                        if (Regex.IsMatch(line, infMask))
+                        if (line != null && Regex.IsMatch(line, infMask))
                         {
                             WriteToLog(path + " is an ATI inf.");
 
