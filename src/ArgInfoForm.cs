@@ -33,15 +33,15 @@ namespace yuc
             this.infoLabel.Name = "infoLabel";
             this.infoLabel.Size = new System.Drawing.Size(480, 200);
             this.infoLabel.Text = "Switches (case is ignored, unknown ones are skipped):\r\n\r\n" +
-                "-novideocheck     Do not check the number of videocards\r\n" +
-                "-silent                No messageboxes or forms will be shown. Ideal for \"black screen deinstallation\".\r\n" +
-                "                          The log is not sent unless -sendmessage is given too\r\n" +
-                "-sendmessage      Send the log at the end\r\n" +
-                "-norescanwait      Do not wait for Windows to reinstall the standard drivers after a rescan\r\n" +
-                "-norestorepoint    Do not create a restore point before cleaning\r\n" +
-                "-rescan               WARNING: DANGEROUS! Will force Windows to rescan for PnP devices,\r\n" +
-                "                          eliminating the need for second reboot\r\n" +
-                "-?                      Show this list";
+                "-novideocheck: do not check the number of videocards\r\n" +
+                "-silent: no messageboxes or forms will be shown. Ideal for \"black screen deinstallation\". " +
+                "The log is not sent unless -sendmessage is given too\r\n" +
+                "-sendmessage: send the log at the end\r\n" +
+                "-norescanwait: do not wait for Windows to reinstall the standard drivers after a rescan\r\n" +
+                "-norestorepoint: do not create a restore point before cleaning\r\n" +
+                "-rescan: WARNING: DANGEROUS! Will force Windows to rescan for PnP devices, " +
+                "eliminating the need for second reboot\r\n" +
+                "-?: show this list";
             // 
             // closeButton
             // 
