@@ -230,6 +230,8 @@ namespace yuc
 
                 foreach (string path in infPaths3)
                 {
+                    // An inf whose folder was deleted for an earlier inf is gone with it.
+                    if (!File.Exists(path)) continue;
                     StreamReader infReader = new StreamReader(path);
                     string[] content = new string[20];
 
@@ -279,9 +281,6 @@ namespace yuc
                             // Пробуем удалить каталоги, и затем уже файлы
                             try
                             {
-                                // If a folder holds several matching inf files, later matches run
-                                // after the folder may already be gone; the delete is inside try
-                                // so that case is only logged.
                                 Directory.Delete(subfolder, true);
                                 driverstorage_list.Add(subfolder);
                             }
@@ -289,6 +288,8 @@ namespace yuc
                             {
                                 WriteToLog("Unable to delete driverstorage: " + e.Message);
                             }
+                            // The folder is dealt with once, whatever the inf's later lines hold.
+                            break;
                         }
                     }
 
