@@ -934,9 +934,16 @@ namespace yuc
             Process[] allprocs2 = Process.GetProcesses();
             foreach (Process proc2 in allprocs2)
             {
-                // This Kill is outside any try, so a process that exits or denies access between
-                // listing and killing throws out of the method.
-                if (Regex.IsMatch(proc2.ProcessName, atipluginMask)) proc2.Kill();
+                // A process that exits or denies access between listing and killing is logged,
+                // and the rest are still killed.
+                try
+                {
+                    if (Regex.IsMatch(proc2.ProcessName, atipluginMask)) proc2.Kill();
+                }
+                catch (Exception e)
+                {
+                    WriteToLog(e.Message);
+                }
             }
 
             
