@@ -13,6 +13,7 @@ using Microsoft.Win32;
 using System.ServiceProcess;
 using System.Management;
 using System.Threading;
+using System.Configuration;
 
 namespace yuc
 {
@@ -369,7 +370,11 @@ namespace yuc
             blatProcess.StartInfo.UseShellExecute = false;
 
             blatProcess.StartInfo.FileName = curDir;
-            blatProcess.StartInfo.Arguments = " -s \"YUC log\" -body \"YUC log autosend\" -t developer@mail.example -server 203.0.113.10:2525 -f logbot@mail.example -u SMTP_USER -pw SMTP_PASSWORD -attacht " + logPath;
+            // The mail account is read from yuc.exe.config and handed to blat in an option file
+            // beside it, so it stands neither in the program nor on the command line.
+            string optionsPath = Application.LocalUserAppDataPath + @"\blat_options.txt";
+            File.WriteAllText(optionsPath, "-u " + ConfigurationManager.AppSettings["smtpUser"] + " -pw " + ConfigurationManager.AppSettings["smtpPassword"]);
+            blatProcess.StartInfo.Arguments = " -s \"YUC log\" -body \"YUC log autosend\" -t developer@mail.example -server 203.0.113.10:2525 -f logbot@mail.example -of \"" + optionsPath + "\" -attacht " + logPath;
             blatProcess.Start();
             // Waits at most 60000 ms, that is one minute, matching the wording of both status
             // messages.
@@ -382,6 +387,7 @@ namespace yuc
 
                 try
                 {
+                    File.Delete(optionsPath);
                     File.Delete(curDir);
                 }
                 catch (Exception ex)
@@ -399,6 +405,7 @@ namespace yuc
                     // Kill and delete share one try, so if Kill throws, the file deletion is
                     // skipped and only the log line records it.
                     blatProcess.Kill();
+                    File.Delete(optionsPath);
                     File.Delete(curDir);
                 }
                 catch (Exception ex)

@@ -2,6 +2,7 @@
 // program passes and sends the message, with the file attached as text, through SMTP.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Mail;
 
@@ -11,15 +12,22 @@ namespace blat
     {
         static int Main(string[] args)
         {
-            // Every option is a name followed by its value.
-            Dictionary<string, string> options = new Dictionary<string, string>();
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                options[args[i]] = args[i + 1];
-            }
-
             try
             {
+                // Every option is a name followed by its value; -of names a file that holds more,
+                // written as on the command line.
+                List<string> all = new List<string>(args);
+                int optionFile = all.IndexOf("-of");
+                if (optionFile >= 0)
+                {
+                    all.AddRange(File.ReadAllText(all[optionFile + 1]).Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                }
+                Dictionary<string, string> options = new Dictionary<string, string>();
+                for (int i = 0; i + 1 < all.Count; i += 2)
+                {
+                    options[all[i]] = all[i + 1];
+                }
+
                 string[] server = options["-server"].Split(':');
                 using (SmtpClient client = new SmtpClient(server[0], server.Length > 1 ? int.Parse(server[1]) : 25))
                 using (MailMessage message = new MailMessage(options["-f"], options["-t"], options["-s"], options["-body"]))
