@@ -466,7 +466,7 @@ namespace yuc
 
                 // Standard output is read to the end before WaitForExit, so devcon can never block
                 // on a full output pipe while this process waits for it to exit.
-                string blatProcess_output = findCardsProcess.StandardOutput.ReadToEnd();
+                string findCardsOutput = findCardsProcess.StandardOutput.ReadToEnd();
 
                 findCardsProcess.WaitForExit();
 
@@ -474,7 +474,7 @@ namespace yuc
                 string lineofoutput = "Name";
                 // The output is split on the literal word "Name", so each piece holds the text
                 // that follows one "Name" label; a piece counts once, at its first vendor pattern.
-                string[] linesofoutput = Regex.Split(blatProcess_output, lineofoutput);
+                string[] linesofoutput = Regex.Split(findCardsOutput, lineofoutput);
 
                 // Список устройств, найденных дэвконом при запросе.
                 string[] devices_names = { ".*(ATI).*", ".*(AMD).*", ".*(Intel).*", ".*(Radeon).*" };
@@ -748,7 +748,7 @@ namespace yuc
             fileOut.Close();
 
             // Экранируем кавычки для второго каталога
-            string animesourceEsc = "\"" + curDir + "\"";
+            string quotedRegPath = "\"" + curDir + "\"";
 
             Process addonRemoveProcess = new Process();
 
@@ -756,7 +756,7 @@ namespace yuc
             addonRemoveProcess.StartInfo.FileName = "regedit.exe";
             // /s imports the .reg file silently, without the confirmation dialog regedit shows
             // otherwise.
-            addonRemoveProcess.StartInfo.Arguments = "/s " + animesourceEsc;
+            addonRemoveProcess.StartInfo.Arguments = "/s " + quotedRegPath;
 
             addonRemoveProcess.Start();
             addonRemoveProcess.WaitForExit();
@@ -799,21 +799,21 @@ namespace yuc
         {
             // With SpecialFolderOption.Create the folder path is created if it does not exist; on
             // a 64-bit process this is the 64-bit Program Files folder.
-            string programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolderOption.Create);
+            string programFilesDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolderOption.Create);
             try
             {
                 // создаем объект, чтобы он нам очки засчитал.
                 MainMenu form1 = new MainMenu();
 
                 // Если файл есть, запускаем.
-                if (File.Exists(programFilesX86 + @"\ATI\CIM\Bin64\ATISetup.exe"))
+                if (File.Exists(programFilesDirectory + @"\ATI\CIM\Bin64\ATISetup.exe"))
                 {
                     Process atiSetupProcess = new Process();
 
                     atiSetupProcess.StartInfo.CreateNoWindow = true;
                     atiSetupProcess.StartInfo.UseShellExecute = false;
 
-                    atiSetupProcess.StartInfo.FileName = programFilesX86 + @"\ATI\CIM\Bin64\ATISetup.exe";
+                    atiSetupProcess.StartInfo.FileName = programFilesDirectory + @"\ATI\CIM\Bin64\ATISetup.exe";
                     atiSetupProcess.StartInfo.Arguments = " -Uninstall -Output \"" + Application.LocalUserAppDataPath + "\\cim_log.txt\" -Loglevel 3";
                     Program._message = "Running ATI Setup...";
                     form1.f();
