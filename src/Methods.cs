@@ -348,18 +348,18 @@ namespace yuc
             WriteToLog("End of log");
 
 
-            string curDir = Application.LocalUserAppDataPath + @"\blat.exe";
+            string blatPath = Application.LocalUserAppDataPath + @"\blat.exe";
             string logPath = Environment.GetEnvironmentVariable("systemdrive") + @"\YUC_uninstall_log.txt";
 
             // Any copy left from an earlier run is deleted first because the extraction below
             // opens the file with FileMode.CreateNew, which throws if the file already exists.
-            if (File.Exists(curDir)) File.Delete(curDir);
+            if (File.Exists(blatPath)) File.Delete(blatPath);
 
             Assembly assm = Assembly.GetExecutingAssembly();
             // The resource name is the default namespace plus the file name; renaming the embedded
             // file or the namespace makes this return null.
             Stream input = assm.GetManifestResourceStream("yuc.blat.exe");
-            FileStream fileOut = File.Open(curDir, FileMode.CreateNew);
+            FileStream fileOut = File.Open(blatPath, FileMode.CreateNew);
 
             input.CopyTo(fileOut);
             fileOut.Close();
@@ -369,7 +369,7 @@ namespace yuc
             blatProcess.StartInfo.CreateNoWindow = true;
             blatProcess.StartInfo.UseShellExecute = false;
 
-            blatProcess.StartInfo.FileName = curDir;
+            blatProcess.StartInfo.FileName = blatPath;
             // The mail account is read from yuc.exe.config and handed to blat in an option file
             // beside it, so it stands neither in the program nor on the command line.
             string optionsPath = Application.LocalUserAppDataPath + @"\blat_options.txt";
@@ -388,7 +388,7 @@ namespace yuc
                 try
                 {
                     File.Delete(optionsPath);
-                    File.Delete(curDir);
+                    File.Delete(blatPath);
                 }
                 catch (Exception ex)
                 {
@@ -406,7 +406,7 @@ namespace yuc
                     // skipped and only the log line records it.
                     blatProcess.Kill();
                     File.Delete(optionsPath);
-                    File.Delete(curDir);
+                    File.Delete(blatPath);
                 }
                 catch (Exception ex)
                 {
@@ -427,17 +427,17 @@ namespace yuc
             MainMenu form1 = new MainMenu();
 
             // Пишем devcon в папку Локал сеттингс, чтобы пользователь его не увидел (Vista+)
-            string curDir = Application.LocalUserAppDataPath + @"\devcon.exe";
+            string devconPath = Application.LocalUserAppDataPath + @"\devcon.exe";
 
 
             // Deleted first for the same reason as blat.exe: CreateNew below fails on an existing
             // file.
-            if (File.Exists(curDir)) File.Delete(curDir);
+            if (File.Exists(devconPath)) File.Delete(devconPath);
 
 
             Assembly assm = Assembly.GetExecutingAssembly();
             Stream input = assm.GetManifestResourceStream("yuc.devcon.exe");
-            FileStream fileOut = File.Open(curDir, FileMode.CreateNew);
+            FileStream fileOut = File.Open(devconPath, FileMode.CreateNew);
 
             input.CopyTo(fileOut);
             fileOut.Close();
@@ -460,7 +460,7 @@ namespace yuc
                 findCardsProcess.StartInfo.CreateNoWindow = true;
                 findCardsProcess.StartInfo.UseShellExecute = false;
 
-                findCardsProcess.StartInfo.FileName = curDir;
+                findCardsProcess.StartInfo.FileName = devconPath;
                 findCardsProcess.StartInfo.Arguments = " hwids =display";
                 findCardsProcess.Start();
 
@@ -510,7 +510,7 @@ namespace yuc
                     Methods.WriteToLog(deviceCount + " videocard(s) found, aborting");
                     try
                     {
-                        File.Delete(curDir);
+                        File.Delete(devconPath);
                     }
                     catch (Exception ex)
                     {
@@ -567,7 +567,7 @@ namespace yuc
                 removeCardsProcess.StartInfo.RedirectStandardError = true;
                 removeCardsProcess.StartInfo.CreateNoWindow = true;
                 removeCardsProcess.StartInfo.UseShellExecute = false;
-                removeCardsProcess.StartInfo.FileName = curDir;
+                removeCardsProcess.StartInfo.FileName = devconPath;
 
 
 
@@ -614,7 +614,7 @@ namespace yuc
                 {
                     // Removed only at the end of the DeleteCards path; the CheckCards success path
                     // keeps the file on disk.
-                    File.Delete(curDir);
+                    File.Delete(devconPath);
                 }
                 catch (Exception ex)
                 {
@@ -629,17 +629,17 @@ namespace yuc
             MainMenu form1 = new MainMenu();
 
             // Пишем devcon в папку Локал сеттингс, чтобы пользователь его не увидел (Vista+)
-            string curDir = Application.LocalUserAppDataPath + @"\devcon.exe";
+            string devconPath = Application.LocalUserAppDataPath + @"\devcon.exe";
 
 
             // The extraction is repeated here so this method does not depend on an earlier call
             // having left devcon.exe in place.
-            if (File.Exists(curDir)) File.Delete(curDir);
+            if (File.Exists(devconPath)) File.Delete(devconPath);
 
 
             Assembly assm = Assembly.GetExecutingAssembly();
             Stream input = assm.GetManifestResourceStream("yuc.devcon.exe");
-            FileStream fileOut = File.Open(curDir, FileMode.CreateNew);
+            FileStream fileOut = File.Open(devconPath, FileMode.CreateNew);
 
             input.CopyTo(fileOut);
             fileOut.Close();
@@ -654,7 +654,7 @@ namespace yuc
             rescanProcess.StartInfo.CreateNoWindow = true;
             rescanProcess.StartInfo.UseShellExecute = false;
 
-            rescanProcess.StartInfo.FileName = curDir;
+            rescanProcess.StartInfo.FileName = devconPath;
             rescanProcess.StartInfo.Arguments = " rescan";
             rescanProcess.Start();
 
@@ -675,7 +675,7 @@ namespace yuc
                 verifyProcess.StartInfo.CreateNoWindow = true;
                 verifyProcess.StartInfo.UseShellExecute = false;
 
-                verifyProcess.StartInfo.FileName = curDir;
+                verifyProcess.StartInfo.FileName = devconPath;
                 verifyProcess.StartInfo.Arguments = " driverfiles =display";
                 Program._message = "Waiting 100 seconds for Windows to reinstall drivers...";
                 form1.f();
@@ -736,19 +736,19 @@ namespace yuc
         // её в отдельную папку и запускаем
         public static void ExtractAddonRemoveFromAssemblyAndRun()
         {
-            string curDir = Application.LocalUserAppDataPath + @"\addon_remove.reg";
+            string addonRemovePath = Application.LocalUserAppDataPath + @"\addon_remove.reg";
 
-            if (File.Exists(curDir)) File.Delete(curDir);
+            if (File.Exists(addonRemovePath)) File.Delete(addonRemovePath);
 
             Assembly assm = Assembly.GetExecutingAssembly();
             Stream input = assm.GetManifestResourceStream("yuc.addon_remove.reg");
-            FileStream fileOut = File.Open(curDir, FileMode.CreateNew);
+            FileStream fileOut = File.Open(addonRemovePath, FileMode.CreateNew);
 
             input.CopyTo(fileOut);
             fileOut.Close();
 
             // Экранируем кавычки для второго каталога
-            string quotedRegPath = "\"" + curDir + "\"";
+            string quotedRegPath = "\"" + addonRemovePath + "\"";
 
             Process addonRemoveProcess = new Process();
 
@@ -782,7 +782,7 @@ namespace yuc
                 // removed.
                 try
                 {
-                    File.Delete(curDir);
+                    File.Delete(addonRemovePath);
                 }
                 catch (Exception ex)
                 {
