@@ -24,7 +24,7 @@ namespace yuc
         public static List<string> pathslist = new List<string>();
         public static List<string> badFolders = new List<string>();
         public static List<string> filteredPathslist = new List<string>();
-        public static List<string> filePaths2 = new List<string>();
+        public static List<string> filePaths = new List<string>();
     }
 
     class Methods
@@ -202,7 +202,7 @@ namespace yuc
                 // Список файлов в папке
                 string[] filesininfsubfolder = Directory.GetFiles(subfolder, "*.inf", SearchOption.TopDirectoryOnly);
 
-                List<string> infPaths2 = new List<string>();
+                List<string> infPaths = new List<string>();
                 // Folders whose inf names match these patterns are skipped even when the inf
                 // identifies itself as ATI; the same patterns appear in FilesAndFoldersFiltering
                 // and should stay in step with it.
@@ -220,16 +220,14 @@ namespace yuc
                     }
                     else
                     {
-                        infPaths2.Add(path);
+                        infPaths.Add(path);
                         WriteToLog(path + " was included");
                         continue;
                     }
                 }
 
                 // Проверяем все inf файлы из списка на соответствие
-                string[] infPaths3 = infPaths2.ToArray();
-
-                foreach (string path in infPaths3)
+                foreach (string path in infPaths)
                 {
                     // An inf whose folder was deleted for an earlier inf is gone with it.
                     if (!File.Exists(path)) continue;
@@ -938,14 +936,14 @@ namespace yuc
 
             // Убиваем все процессы, в имени которых есть UnifL.
             
-            Process[] allprocs2 = Process.GetProcesses();
-            foreach (Process proc2 in allprocs2)
+            Process[] allProcesses = Process.GetProcesses();
+            foreach (Process proc in allProcesses)
             {
                 // A process that exits or denies access between listing and killing is logged,
                 // and the rest are still killed.
                 try
                 {
-                    if (Regex.IsMatch(proc2.ProcessName, atipluginMask)) proc2.Kill();
+                    if (Regex.IsMatch(proc.ProcessName, atipluginMask)) proc.Kill();
                 }
                 catch (Exception e)
                 {
@@ -1027,7 +1025,7 @@ namespace yuc
             Program._message = "Filtering files...";
             form1.f();
             // Some masks appear twice; every mask is searched separately, so a file matched by two
-            // masks is added to filePaths2 twice.
+            // masks is added to filePaths twice.
             string[] filetypes = { "ati*.dll", "ati*.dat", "ati*.exe", "ati*.blb", "ati*.cap",
                                     "ati*.sys", "ati*.dll", "ati*.dat", "ati*.blb", "ati*.cap",
                                     "ig*.bin", "ig*.dll", "ig*.bin", "ig*.dll", "ig*.exe",
@@ -1044,18 +1042,18 @@ namespace yuc
             // сначала исключение элементов одного списка из другого.
             PathsList.filteredPathslist = PathsList.filteredPathslist.Except(PathsList.badFolders).ToList();
 
-            foreach (string name3 in PathsList.filteredPathslist)
+            foreach (string folder in PathsList.filteredPathslist)
             {
 
                 foreach (string type in filetypes)
                 {
 
-                    // Здесь заносим в PathsList.filePaths2 для каждой из папок в filteredPathslist
+                    // Здесь заносим в PathsList.filePaths для каждой из папок в filteredPathslist
                     // файлы, которые подходят под маску
                     //
                     // Set type of file search
                     string[] filteredTypes = Directory.GetFiles(
-                        name3,
+                        folder,
                         type,
                         SearchOption.TopDirectoryOnly);
 
@@ -1076,7 +1074,7 @@ namespace yuc
                             else
                             {
                                 WriteToLog(file + " is a file to delete");
-                                PathsList.filePaths2.Add(file);
+                                PathsList.filePaths.Add(file);
                             }
                         }
                        

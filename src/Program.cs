@@ -293,17 +293,17 @@ namespace yuc
             // any path containing "System32" or "SysWOW64". The match is case-sensitive, so a
             // folder named "system32" would not be picked.
             string[] BaseFolders = Directory.GetDirectories(systemRoot, "*", SearchOption.TopDirectoryOnly);
-            foreach (string folder1 in BaseFolders)
+            foreach (string folder in BaseFolders)
             {
                 string dirMask = @".*(System32).*|.*(SysWOW64).*"; // Search for System32\ and SysWOW64\
-                if (Regex.IsMatch(folder1, dirMask))
+                if (Regex.IsMatch(folder, dirMask))
                 {
-                    Methods.WriteToLog(folder1 + " will be scanned");
-                    PathsList.baseFolderList.Add(folder1);
+                    Methods.WriteToLog(folder + " will be scanned");
+                    PathsList.baseFolderList.Add(folder);
                 }
                 else
                 {
-                    Methods.WriteToLog(folder1 + " must not be scanned");
+                    Methods.WriteToLog(folder + " must not be scanned");
                 }
             }
             #endregion
@@ -339,7 +339,7 @@ namespace yuc
             // check and deletion as the rest.
             foreach (string fileStr in fileList)
             {
-                PathsList.filePaths2.Add(fileStr);
+                PathsList.filePaths.Add(fileStr);
             }
 
             Methods.WriteToLog(Environment.NewLine);
@@ -361,9 +361,9 @@ namespace yuc
             #region Killing processes that using NOT caugh files
             Methods.WriteToLog(Environment.NewLine);
             Methods.WriteToLog("Killing other processes:");
-            // The list is copied into an array here. Files added to filePaths2 after this point
+            // The list is copied into an array here. Files added to filePaths after this point
             // are not deleted by the file deletion loop.
-            string[] filesToKill = PathsList.filePaths2.ToArray();
+            string[] filesToKill = PathsList.filePaths.ToArray();
             InUseDetection.GetProcessesUsingFiles(filesToKill);
             #endregion
 

@@ -23,7 +23,7 @@ namespace yuc.Tests
         [Fact]
         public void FilteringListsVendorFilesOutsideExcludedFolders()
         {
-            foreach (var list in new[] { PathsList.pathslist, PathsList.badFolders, PathsList.filteredPathslist, PathsList.filePaths2 })
+            foreach (var list in new[] { PathsList.pathslist, PathsList.badFolders, PathsList.filteredPathslist, PathsList.filePaths })
             {
                 list.Clear();
             }
@@ -45,7 +45,7 @@ namespace yuc.Tests
             Assert.Equal(new[] { system32, Path.Combine(system32, "DriverStore"), Root + @"\Store\DriverStore\Temp\" },
                          PathsList.filteredPathslist);
             // "ig*.dll" stands twice among the masks.
-            Assert.Equal(new[] { driver, igd, igd }, PathsList.filePaths2.OrderBy(p => p));
+            Assert.Equal(new[] { driver, igd, igd }, PathsList.filePaths.OrderBy(p => p));
             Assert.Contains("igdDiag.dll must not be included!", Log);
             Assert.Contains(@"DriverStore\Temp\/atiuxpag.dll must not be included!", Log);
         }
